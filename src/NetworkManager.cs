@@ -25,6 +25,11 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 
 	UnityThreading.ActionThread m_getContentThread;
 
+	/// <summary>
+	/// The web API's address; every request URL is built from it.
+	/// </summary>
+	public static string serverAddress = "https://www.fitness-app.example";
+
 	public PurchaseWillBeDownloaded OnPurchaseWillBeDownloaded;
 	public PurchaseDownloadBegun OnPurchaseDownloadBegun;
 	public PurchaseDownloadComplete OnPurchaseDownloadComplete;
@@ -208,13 +213,13 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var parms = new NameValueCollection();
 		parms.Add("email", user.email);
 		parms.Add("image_identifier", "0");
-		return this.postFile<CreateUserResponse>("https://www.fitness-app.example/api/v1/update_user_profile_image", "image", user.profileTexturePath, parms);
+		return this.postFile<CreateUserResponse>(serverAddress + "/api/v1/update_user_profile_image", "image", user.profileTexturePath, parms);
 	}
 
 	ContentResponse getContentJson (string date) {
 		var parms = new NameValueCollection();
 		parms.Add("since_date_time", date);
-		return this.fetchJson<ContentResponse>("https://www.fitness-app.example/api/v1/get_content", parms);
+		return this.fetchJson<ContentResponse>(serverAddress + "/api/v1/get_content", parms);
 	}
 
 	UserResponse requestPurchaseInAppProduct (User user, string purchaseStoreId, string payload, string signature) {
@@ -223,26 +228,26 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		parms.Add("store_product_id", purchaseStoreId);
 		parms.Add("purchase_data", payload);
 		parms.Add("data_signature", signature);
-		return this.fetchJson<UserResponse>("https://www.fitness-app.example/api/v1/purchase_in_app_product_android", parms);
+		return this.fetchJson<UserResponse>(serverAddress + "/api/v1/purchase_in_app_product_android", parms);
 	}
 
 	CommentResponse getPositiveComments (DailyFix fix) {
 		var parms = new NameValueCollection();
 		parms.Add("daily_fix_id", fix.id.ToString());
-		return this.fetchJson<CommentResponse>("https://www.fitness-app.example/api/v1/get_positive_daily_fix_comments", parms);
+		return this.fetchJson<CommentResponse>(serverAddress + "/api/v1/get_positive_daily_fix_comments", parms);
 	}
 
 	CommentResponse getComments (DailyFix fix) {
 		var parms = new NameValueCollection();
 		parms.Add("daily_fix_id", fix.id.ToString());
-		return this.fetchJson<CommentResponse>("https://www.fitness-app.example/api/v1/get_daily_fix_comments", parms);
+		return this.fetchJson<CommentResponse>(serverAddress + "/api/v1/get_daily_fix_comments", parms);
 	}
 
 	IncrementUserTokensResponse incrementTokens  (User user, int tokensToAdd) {
 		var parms = new NameValueCollection();
 		parms.Add("email", user.email);
 		parms.Add("tokens", tokensToAdd.ToString());
-		return this.fetchJson<IncrementUserTokensResponse>("https://www.fitness-app.example/api/v1/increment_user_tokens", parms);
+		return this.fetchJson<IncrementUserTokensResponse>(serverAddress + "/api/v1/increment_user_tokens", parms);
 	}
 
 	void downloadProductFile (Purchase purchase) {
@@ -387,7 +392,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 			fields.AddField("last_name", surname);
 		}
 		Debug.Log(email + "  " + forename + " " + surname);
-		var www = new WWW("https://www.fitness-app.example/api/v1/create_user_record", fields);
+		var www = new WWW(serverAddress + "/api/v1/create_user_record", fields);
 		sendRequest<CreateUserResponse>(NotifyResponse, www);
 	}
 
@@ -399,7 +404,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("facebook_id", facebookID);
 		fields.AddField("first_name", forename);
 		fields.AddField("last_name", surname);
-		var www = new WWW("https://www.fitness-app.example/api/v1/create_user_record", fields);
+		var www = new WWW(serverAddress + "/api/v1/create_user_record", fields);
 		sendRequest<CreateUserResponse>(NotifyResponse, www);
 	}
 
@@ -411,7 +416,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("facebook_id", fb.id);
 		fields.AddField("first_name", fb.first_name);
 		fields.AddField("last_name", fb.last_name);
-		var www = new WWW("https://www.fitness-app.example/api/v1/create_user_record", fields);
+		var www = new WWW(serverAddress + "/api/v1/create_user_record", fields);
 		sendRequest<CreateUserResponse>(NotifyResponse, www);
 	}
 
@@ -420,7 +425,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("email", email);
 		fields.AddField("password", password);
-		var www = new WWW("https://www.fitness-app.example/api/v1/authenticate_user", fields);
+		var www = new WWW(serverAddress + "/api/v1/authenticate_user", fields);
 		sendRequest<AuthenticateUserResponse>(NotifyResponses, www);
 	}
 
@@ -428,7 +433,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("email", email);
-		var www = new WWW("https://www.fitness-app.example/api/v1/forgot_password", fields);
+		var www = new WWW(serverAddress + "/api/v1/forgot_password", fields);
 		sendRequest<ForgotPasswordResponse>(NotifyResponses, www);
 	}
 	#endregion
@@ -439,7 +444,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("user_id", user.user_id);
 		fields.AddField("daily_fix_id", dailyfix.id.ToString());
 		fields.AddField("comment", comment);
-		var www = new WWW("https://www.fitness-app.example/api/v1/add_daily_fix_comment", fields);
+		var www = new WWW(serverAddress + "/api/v1/add_daily_fix_comment", fields);
 		sendRequest<CommentResponse>(NotifyResponses, www);
 	}
 
@@ -447,7 +452,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("since_date_time", date);
-		var www = new WWW("https://www.fitness-app.example/api/v1/get_content", fields);
+		var www = new WWW(serverAddress + "/api/v1/get_content", fields);
 		sendRequest<ContentResponse>(NotifyResponses, www);
 	}
 
@@ -455,14 +460,14 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("email", email);
-		var www = new WWW("https://www.fitness-app.example/api/v1/get_user_record", fields);
+		var www = new WWW(serverAddress + "/api/v1/get_user_record", fields);
 		sendRequest<GetUserRecordsResponse>(NotifyResponses, www);
 	}
 
 	public void getPositiveComments(Action<CommentResponse> NotifyResponses){
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
-		var www = new WWW("https://www.fitness-app.example/api/v1/get_positive_daily_fix_comments", fields);
+		var www = new WWW(serverAddress + "/api/v1/get_positive_daily_fix_comments", fields);
 		sendRequest<CommentResponse>(NotifyResponses, www);
 	}
 
@@ -470,7 +475,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("daily_fix_id", fix.id.ToString());
-		var www = new WWW("https://www.fitness-app.example/api/v1/get_positive_daily_fix_comments", fields);
+		var www = new WWW(serverAddress + "/api/v1/get_positive_daily_fix_comments", fields);
 		sendRequest<CommentResponse>(NotifyResponses, www);
 	}
 
@@ -479,12 +484,12 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("email", user.email);
 		fields.AddField("content_id", bonusContent.id);
-		var www = new WWW("https://www.fitness-app.example/api/v1/purchase_bonus_content", fields);
+		var www = new WWW(serverAddress + "/api/v1/purchase_bonus_content", fields);
 		sendRequest<PurchaseBonusContentResponse>(NotifyResponses, www);
 	}
 
 	public void incrementTokens(Action<IncrementUserTokensResponse> NotifyResponses, string email, int tokensToAdd){
-		var url = "https://www.fitness-app.example/api/v1/increment_user_tokens";
+		var url = serverAddress + "/api/v1/increment_user_tokens";
 		var form = new WWWForm();
 		form.AddField("api_key", "API_KEY_PLACEHOLDER");
 		form.AddField("email", email);
@@ -499,7 +504,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("email", email);
 		fields.AddField("image_identifier", "0");
 		fields.AddBinaryData("image", imageData);
-		var www = new WWW("https://www.fitness-app.example/api/v1/update_user_profile_image", fields);
+		var www = new WWW(serverAddress + "/api/v1/update_user_profile_image", fields);
 		sendRequest<CreateUserResponse>(NotifyResponses, www);
 	}
 
