@@ -106,6 +106,8 @@ namespace UnityEngine
 			return null;
 		}
 
+		public T[] GetComponents<T>() { return m_components.Where(c => c is T && !c.m_destroyed).Cast<T>().ToArray(); }
+
 		public void SendMessage(string methodName, object value = null)
 		{
 			bool received = false;
