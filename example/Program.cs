@@ -28,13 +28,19 @@ public static class Program
 			new Thread(() => { while (Console.In.ReadLine() != null) { } running = false; }) { IsBackground = true }.Start();
 		}
 
-		MainScene.Build();
+		MainScene scene = MainScene.Build();
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;
+		string shown = null;
 		while (running) {
 			double now = clock.Elapsed.TotalSeconds;
 			Engine.Step((float)(now - last));
 			last = now;
+			GameObject current = scene.navigation.m_currentScreenGameObject;
+			if (current && current.name != shown) {
+				shown = current.name;
+				UnityEngine.Debug.Log("Screen shown: " + shown);
+			}
 			Thread.Sleep(16);
 		}
 		Engine.Reset();
