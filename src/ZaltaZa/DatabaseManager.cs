@@ -397,6 +397,8 @@ namespace ZaltaZa
 				foreach (DailyFix item in response.daily_fixes)
 				{
 					_connection.InsertOrReplace (item);
+					// DailyExercise has no key, so a fix's earlier rows go first or a new fetch repeats them.
+					_connection.Table<DailyExercise> ().Delete (u => u.dailyfix_id == item.id);
 					foreach (DailyExercise ex in item.exercises)
 					{
 						// Exercises get their parent id from the enclosing fix, so the stored link
