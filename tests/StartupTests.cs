@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -24,5 +25,16 @@ public class StartupTests
 		Engine.Run(0.5f);
 		Assert.Equal("HomeScreen", World.Current(scene).name);
 		Assert.Equal("7 Store Tokens", scene.navigation.tokensLabel.text);
+	}
+
+	[Fact]
+	public void AStoredFacebookUserWithNoFacebookLoginGoesBackToLogin()
+	{
+		World.Reset();
+		DatabaseManager.SharedManager.save(new User { user_id = 7, facebook_id = "10000000001", app_bonus_content = new List<string>(), purchased_products = new List<Purchase>() });
+		MainScene scene = MainScene.Build();
+		Engine.Run(0.5f);
+		Assert.Equal("LoginScreen", World.Current(scene).name);
+		Assert.Null(User.currentUser);
 	}
 }
