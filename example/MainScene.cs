@@ -135,14 +135,11 @@ public class MainScene
 				} else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(Canvas)) {
 					Component view = child(script.gameObject, f.Name, f.FieldType);
 					f.SetValue(script, view);
-					if (view is MonoBehaviour && view.GetType().Assembly == script.GetType().Assembly) {
+					if (view is MonoBehaviour) {
 						Wire(view);
 					}
 				}
 			}
-		}
-		if (script is InputField && ((InputField)script).textComponent == null) {
-			((InputField)script).textComponent = child<Text>(script.gameObject, "Text");
 		}
 		if (script is ProgressBar) {
 			((ProgressBar)script).progressRedCircleImage.sprite = BlankSprite(200, 100);
