@@ -112,6 +112,9 @@ public class MainScene
 		ProgressSelectCell select = cell.GetComponent<ProgressSelectCell>();
 		select.layout = cell.GetComponent<LayoutElement>();
 		Wire(select);
+		// The share screen hands itself to each cell; the screen Wire gave the cell would start and fail.
+		UnityEngine.Object.Destroy(select.sharePhotoScreen.gameObject);
+		select.sharePhotoScreen = null;
 		select.frontImage.sprite = BlankSprite(144, 256);
 		select.sideImage.sprite = BlankSprite(144, 256);
 		return cell;
