@@ -475,7 +475,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("daily_fix_id", fix.id.ToString());
-		var www = new WWW(serverAddress + "/api/v1/get_positive_daily_fix_comments", fields);
+		var www = new WWW(serverAddress + "/api/v1/get_daily_fix_comments", fields);
 		sendRequest<CommentResponse>(NotifyResponses, www);
 	}
 

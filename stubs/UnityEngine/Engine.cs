@@ -18,6 +18,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
 		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 		static Thread mainThread = Thread.CurrentThread;
+		static readonly MainThreadContext mainContext = new MainThreadContext();
 
 		/// <summary>The size a root canvas takes when the host does not set one.</summary>
 		public static Vector2 screenSize = new Vector2(1080, 1920);
@@ -28,6 +29,7 @@ namespace UnityEngine
 		public static void Step(float deltaTime = 1f / 60f)
 		{
 			mainThread = Thread.CurrentThread;
+			if (SynchronizationContext.Current != mainContext) SynchronizationContext.SetSynchronizationContext(mainContext);
 			Time.advance(deltaTime);
 			Input.beginFrame();
 			Component[] all = liveComponents();
@@ -39,6 +41,7 @@ namespace UnityEngine
 				}
 			foreach (Component c in all)
 				if (c.m_started && active(c)) call(c, "Update", new object[0], false);
+			mainContext.run();
 			tickCoroutines(false);
 			foreach (Component c in liveComponents())
 				if (c is Animation && active(c)) guard(((Animation)c).advance);
