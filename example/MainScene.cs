@@ -135,7 +135,7 @@ public class MainScene
 				} else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(Canvas)) {
 					Component view = child(script.gameObject, f.Name, f.FieldType);
 					f.SetValue(script, view);
-					if (view is MonoBehaviour && view.GetType().Assembly == script.GetType().Assembly) {
+					if (view is MonoBehaviour && view.GetType().Assembly == script.GetType().Assembly || view is InputField) {
 						Wire(view);
 					}
 				}
