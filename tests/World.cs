@@ -27,7 +27,7 @@ public static class World
 		AppDomain.CurrentDomain.ProcessExit += (s, e) => stopServer();
 	}
 
-	/// <summary>The server replacement's address, started once per run.</summary>
+	/// <summary>The server replacement's address; each test starts with a fresh one.</summary>
 	public static string Server
 	{
 		get
@@ -60,11 +60,12 @@ public static class World
 		if (s_process != null && !s_process.HasExited) s_process.Kill();
 	}
 
-	/// <summary>Empties the scene, the database's tables, the cached files and the log.</summary>
+	/// <summary>Empties the scene, the database's tables, the cached files and the log, and starts a fresh server.</summary>
 	public static void Reset()
 	{
 		Engine.Reset();
-		NetworkManager.serverAddress = Server;
+		stopServer();
+		startServer();
 		DatabaseManager db = DatabaseManager.SharedManager;
 		using (SQLiteConnection connection = new SQLiteConnection(Path.Combine(DataPath, "galvelio.db")))
 			foreach (string table in new[] { "ServerTime", "BlogPost", "Purchase", "Exercise", "DailyExercise", "DailyFix", "BonusContent", "Comment", "User", "UserBonusContent", "UserPurchases", "UserCompletedDailyFixes", "ProgressPhoto" })
