@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using SQLite;
 using UnityEngine;
 using ZaltaZa;
@@ -48,9 +49,15 @@ public static class World
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		s_process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
-		string line = s_process.StandardOutput.ReadLine();
-		if (line == null || !line.StartsWith("listening")) throw new Exception("server did not start: " + line);
+		ManualResetEvent ready = new ManualResetEvent(false);
+		s_process = new Process { StartInfo = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port + " --until-stdin-closes") {
+			UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true } };
+		s_process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("listening")) ready.Set(); };
+		s_process.ErrorDataReceived += (s, e) => { };
+		s_process.Start();
+		s_process.BeginOutputReadLine();
+		s_process.BeginErrorReadLine();
+		if (!ready.WaitOne(30000)) throw new Exception("server did not start");
 		s_server = "http://127.0.0.1:" + port;
 		NetworkManager.serverAddress = s_server;
 	}
