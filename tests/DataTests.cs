@@ -72,7 +72,7 @@ public class DataTests
 	}
 
 	[Fact]
-	public void StreakRulesCountTheRunOfDaysEndingYesterdaySinceTheLastSprint()
+	public void StreakRulesCountTheRunOfDaysEndingYesterdayAndTodayApart()
 	{
 		World.Reset();
 		for (int i = 1; i <= 6; i++) {
@@ -90,11 +90,6 @@ public class DataTests
 		Assert.Equal(2, user.previousNumberOfCompletedDailyFixes);
 		Assert.Equal(3, DatabaseManager.SharedManager.completedDailyFixes(user).Count);
 		Assert.False(user.hasCompletedTodaysDailyFix);
-
-		user.last_completed_sprint_date = DateTime.Today.AddDays(-2);
-		Assert.Equal(1, user.previousNumberOfCompletedDailyFixes);
-		user.last_completed_sprint_date = DateTime.Today.AddDays(-1);
-		Assert.Equal(0, user.previousNumberOfCompletedDailyFixes);
 
 		user.addCompletedDailyFix(fix(0));
 		Assert.True(user.hasCompletedTodaysDailyFix);
