@@ -10,9 +10,6 @@ using ZaltaZa;
 
 public class NetworkTests
 {
-	/// <summary>The catalogue's comments; other tests add theirs to the same server.</summary>
-	static bool seeded(int id) { return id <= 6; }
-
 	static NetworkManager Net { get { return NetworkManager.Instance; } }
 
 	static string Email(string what)
@@ -58,7 +55,7 @@ public class NetworkTests
 		Assert.Equal(new[] { "guide_pdf", "programme_1" }, db.products().Select(p => p.android_store_id));
 		Assert.Equal(3, db.bonusContents().Count);
 		Assert.Equal(new[] { "Squats", "Push-ups", "Lunges" }, DailyFix.todaysDailyFix.exercises.Select(e => e.exercise.title));
-		Assert.Equal(new[] { 1, 3 }, Comment.latestPositiveComments().Select(c => c.id).Where(seeded));
+		Assert.Equal(new[] { 1, 3 }, Comment.latestPositiveComments().Select(c => c.id));
 		Assert.Equal(12, images.Count);
 		Assert.True(images.All(c => c.textureExists));
 		Assert.Equal(new[] { 1, 2, 3 }, videos.Select(e => e.id));
@@ -90,7 +87,7 @@ public class NetworkTests
 		DailyFix fix = new DailyFix { id = 4 };
 		Net.fetchDailyFixComments(fix);
 		World.Until(() => images.Count == 3, "comment images");
-		Assert.Equal(new[] { 1, 2, 3 }, fix.latestComments().Select(c => c.id).Where(seeded));
+		Assert.Equal(new[] { 1, 2, 3 }, fix.latestComments().Select(c => c.id));
 		Assert.True(images.All(c => c.textureExists));
 
 		Net.fetchPositiveDailyFixComments(fix);
@@ -195,8 +192,8 @@ public class NetworkTests
 		Assert.Equal(589, content.products[0].file_size);
 		DailyFix fix = content.daily_fixes.Single(f => f.id == 4);
 		Assert.Equal(new[] { 1, 2, 3 }, fix.exercises.Select(e => e.id));
-		Assert.Equal(new[] { 1, 2, 3 }, Reply<CommentResponse>(cb => Net.getDailyFixComments(cb, fix)).comments.Select(c => c.id).Where(seeded));
-		Assert.Equal(new[] { 1, 3, 4, 6 }, Reply<CommentResponse>(cb => Net.getPositiveComments(cb)).comments.Select(c => c.id).Where(seeded));
+		Assert.Equal(new[] { 1, 2, 3 }, Reply<CommentResponse>(cb => Net.getDailyFixComments(cb, fix)).comments.Select(c => c.id));
+		Assert.Equal(new[] { 1, 3, 4, 6 }, Reply<CommentResponse>(cb => Net.getPositiveComments(cb)).comments.Select(c => c.id));
 		User user = NewServerUser("comment");
 		CommentResponse added = Reply<CommentResponse>(cb => Net.addDailyFixComment(cb, user, fix, "Loved the squats"));
 		Assert.Equal("Loved the squats", added.comments[0].comment);

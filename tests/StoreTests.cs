@@ -163,9 +163,7 @@ public class StoreTests
 		MainScene scene = withContent(() => signIn(Demo, "demo1234"));
 		NetworkManager.Instance.downloadUserPurchases(User.currentUser);
 		World.Until(() => Purchase.withId(1).fileExists, "the guide's download");
-		GameObject prefab = MainScene.Wired(MainScene.Prefab("ProgramCell", typeof(ProgramCell)));
-		MainScene.Set(prefab, "productScreenPrefab", scene.screens["ProductScreen"]);
-		ProgramCell guide = cell(scene, prefab, 1), programme = cell(scene, prefab, 2);
+		ProgramCell guide = cell(scene, 1), programme = cell(scene, 2);
 		Engine.Step(0.05f);
 
 		guide.OnPointerClick(null);
@@ -188,9 +186,7 @@ public class StoreTests
 		NetworkManager.Instance.downloadPurchase(Purchase.withId(1));
 		NetworkManager.Instance.downloadPurchase(Purchase.withId(2));
 		World.Until(() => Purchase.withId(1).fileExists && Purchase.withId(2).fileExists, "the downloads");
-		GameObject prefab = MainScene.Wired(MainScene.Prefab("ProgramCell", typeof(ProgramCell)));
-		MainScene.Set(prefab, "productScreenPrefab", scene.screens["ProductScreen"]);
-		ProgramCell guide = cell(scene, prefab, 1), programme = cell(scene, prefab, 2);
+		ProgramCell guide = cell(scene, 1), programme = cell(scene, 2);
 		Engine.Step(0.05f);
 
 		programme.OnPointerClick(null);
@@ -251,8 +247,10 @@ public class StoreTests
 		return World.Current(scene).GetComponent<ProductPanel>();
 	}
 
-	static ProgramCell cell(MainScene scene, GameObject prefab, int purchaseId)
+	static ProgramCell cell(MainScene scene, int purchaseId)
 	{
+		GameObject prefab = MainScene.Wired(MainScene.Prefab("ProgramCell", typeof(ProgramCell)));
+		MainScene.Set(prefab, "productScreenPrefab", scene.screens["ProductScreen"]);
 		ProgramCell cell = UnityEngine.Object.Instantiate(prefab).GetComponent<ProgramCell>();
 		cell.transform.SetParent(World.Current(scene).transform, false);
 		cell.purchase = Purchase.withId(purchaseId);

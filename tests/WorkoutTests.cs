@@ -106,8 +106,6 @@ public class WorkoutTests
 	public void TodaysWorkoutListsExercisesAndCommentsPlaysThePreviewsInTurnAndStarts()
 	{
 		MainScene scene = Home();
-		// Only the catalogue's comments: other tests post newer ones on the shared server.
-		Sql("DELETE FROM Comment WHERE id > 6");
 		World.Current(scene).GetComponent<HomePanel>().workoutButton_pressed(scene.screens["WorkoutScreen"]);
 		WorkoutPanel panel = Open<WorkoutPanel>(scene, "WorkoutScreen");
 
@@ -217,7 +215,6 @@ public class WorkoutTests
 	public void TheThirdDayOfASprintGivesTokensAndTheResultsListCommentsAndOpenBlogPosts()
 	{
 		MainScene scene = Home();
-		Sql("DELETE FROM Comment WHERE id > 6");
 		Completed(2, 3);
 		scene.navigation.replaceScreenWithGameObject(scene.screens["ResultsScreen"]);
 		ResultsPanel panel = Open<ResultsPanel>(scene, "ResultsScreen");

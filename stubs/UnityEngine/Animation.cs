@@ -62,8 +62,6 @@ namespace UnityEngine
 		AnimationClip playing;
 		float time, previous;
 
-		public bool isPlaying { get { return playing != null; } }
-
 		public void AddClip(AnimationClip clip, string newName) { clips[newName] = clip; }
 
 		public bool Play(string animation)

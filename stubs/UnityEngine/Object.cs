@@ -31,7 +31,6 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.instantiate(original); }
 
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object FindObjectOfType(Type type)
 		{
 			foreach (Component c in Engine.liveComponents())
@@ -151,7 +150,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.startCoroutine(this, routine); }
-		public void StopAllCoroutines() { Engine.stopCoroutines(this); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
@@ -166,7 +164,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
 		public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 		public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
-		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 
 		public Transform parent { get { return m_parent; } set { SetParent(value); } }
 		public Transform root { get { return m_parent == null ? this : m_parent.root; } }

@@ -40,16 +40,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-
-	public class UnityEvent
-	{
-		UnityAction listeners;
-		public void AddListener(UnityAction call) { listeners += call; }
-		public void RemoveListener(UnityAction call) { listeners -= call; }
-		public void Invoke() { if (listeners != null) listeners(); }
-	}
 
 	public class UnityEvent<T0>
 	{
@@ -176,11 +167,7 @@ namespace UnityEngine.UI
 
 	public class Selectable : UIBehaviour { }
 
-	public class Button : Selectable
-	{
-		public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
-	}
+	public class Button : Selectable { }
 
 	public class InputField : Selectable
 	{
