@@ -33,6 +33,8 @@ public class MainScene
 		scene.screen("BlogScreen", typeof(BlogPanel));
 		scene.screen("BonusContentScreen", typeof(BonusContentPanel));
 		GameObject share = scene.screen("SharePhotoScreen", typeof(SharePhototScreen));
+		GameObject programs = scene.screen("ProgramsScreen", typeof(ProgramsPanel));
+		GameObject progress = scene.screen("ProgressScreen", typeof(ProgressPanel));
 
 		GameObject commentCell = Prefab("CommentCell", typeof(CommentCell));
 		CommentCell comment = commentCell.GetComponent<CommentCell>();
@@ -53,6 +55,15 @@ public class MainScene
 		bonusCell.GetComponent<BonusContentCell>().image.sprite = BlankSprite(300, 400);
 		Set(scene.screens["BonusContentScreen"], "bonusContentCellPrefab", bonusCell);
 		Set(share, "progressCellPrefab", ProgressSelectCellPrefab());
+		GameObject programCell = Wired(Prefab("ProgramCell", typeof(ProgramCell)));
+		Set(programCell, "productScreenPrefab", product);
+		Set(programs, "programCellPrefab", programCell);
+		GameObject progressCell = Wired(Prefab("ProgressCell", typeof(ProgressCell)));
+		Set(progressCell, "sharePhototScreenPrefab", share);
+		Set(progress, "progressCellPrefab", progressCell);
+		GameObject noProgressCell = Wired(Prefab("NoProgressCell", typeof(NoProgressCell)));
+		Set(noProgressCell, "progressPhotoScreenGameObject", progressPhoto);
+		Set(progress, "noProgressCellPrefab", noProgressCell);
 		Set(share, "photoCellPrefab", Prefab("PhotoCell", typeof(Image)));
 		share.GetComponent<SharePhototScreen>().switchTexures = new[] { BlankTexture(64, 64), BlankTexture(64, 64), BlankTexture(64, 64) };
 		foreach (GameObject screen in scene.screens.Values) {

@@ -239,7 +239,7 @@ public class SharePhototScreen : MonoBehaviour
 		Canvas.ForceUpdateCanvases();
 	}
 
-	string daySuffix(int day)
+	public static string daySuffix(int day)
 	{
 		// Checks 11 to 13 first so 11, 12, 13 get "th": 1 gives "st", 12 gives "th", 22 gives
 		// "nd".

@@ -106,38 +106,48 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void ProgressCellsOpenTheShareScreenWithTwoPhotosAndNoProgressCellOpensThePhotoScreen()
+	public void ProgressScreenOffersTheFirstPhotoThenListsPhotosNewestFirstAndATapOpensTheShareScreen()
 	{
 		MainScene scene;
-		List<ProgressPhoto> photos = userWithPhotos(out scene, 0f);
-		GameObject cellPrefab = MainScene.Wired(MainScene.Prefab("ProgressCell", typeof(ProgressCell)));
-		MainScene.Set(cellPrefab, "sharePhototScreenPrefab", scene.screens["SharePhotoScreen"]);
-		ProgressCell cell = UnityEngine.Object.Instantiate(cellPrefab).GetComponent<ProgressCell>();
-		GameObject noPrefab = MainScene.Wired(MainScene.Prefab("NoProgressCell", typeof(NoProgressCell)));
-		MainScene.Set(noPrefab, "progressPhotoScreenGameObject", scene.screens["ProgressPhotoScreen"]);
-		NoProgressCell noCell = UnityEngine.Object.Instantiate(noPrefab).GetComponent<NoProgressCell>();
-		Engine.Run(1.5f);
-
-		// One photo: nothing to compare, so the tap does nothing.
-		cell.progressPhoto = photos[0];
-		cell.OnPointerClick(null);
+		userWithPhotos(out scene);
 		Engine.Run(1f);
-		Assert.Equal("HomeScreen", World.Current(scene).name);
-
-		noCell.OnPointerClick(null);
+		progressCells<NoProgressCell>(scene).Single().OnPointerClick(null);
 		Engine.Run(1f);
 		Assert.Equal("ProgressPhotoScreen", World.Current(scene).name);
 
-		// Three photos: the tapped cell's (middle) photo is compared with the oldest.
-		add(0.4f);
-		add(0.8f);
-		cell.progressPhoto = User.currentUser.progressPhotos[1];
-		cell.OnPointerClick(null);
+		// One photo: nothing to compare, so the tap does nothing.
+		ProgressPhoto older = add(0f);
+		progressCells<ProgressCell>(scene).Single().OnPointerClick(null);
 		Engine.Run(1f);
-		Assert.Equal("SharePhotoScreen", World.Current(scene).name);
-		List<Image> cells = photoCells(World.Current(scene).GetComponent<SharePhototScreen>());
-		assertColor(new Color(0.4f, 0.4f, 0.4f), leftHalf(cells[0]));
-		assertColor(Color.black, leftHalf(cells[1]));
+		Assert.Equal("ProgressScreen", World.Current(scene).name);
+
+		scene.navigation.menuScreenButton_pressed(scene.screens["HomeScreen"]);
+		Engine.Run(1.5f);
+		ProgressPhoto newer = add(0.5f);
+		older.date = new DateTime(2024, 3, 2);
+		newer.date = new DateTime(2024, 11, 21);
+		DatabaseManager.SharedManager.insertOrReplace(older);
+		DatabaseManager.SharedManager.insertOrReplace(newer);
+		ProgressCell[] cells = progressCells<ProgressCell>(scene);
+		Assert.Equal(new[] { newer.id, older.id }, cells.Select(c => c.progressPhoto.id));
+		Assert.Equal(new[] { "21st", "2nd" }, cells.Select(c => c.dayLabel.text));
+		Assert.Equal(new[] { "November", "March" }, cells.Select(c => c.monthLabel.text));
+		assertColor(new Color(0.5f, 0.5f, 1f), cells[0].sideImage.sprite.texture.GetPixel(0, 0));
+
+		cells[0].OnPointerClick(null);
+		Engine.Run(1f);
+		List<Image> compared = photoCells(World.Current(scene).GetComponent<SharePhototScreen>());
+		assertColor(new Color(0.5f, 0.5f, 0.5f), leftHalf(compared[0]));
+		assertColor(Color.black, leftHalf(compared[1]));
+	}
+
+	/// <summary>Opens the progress screen from the menu and returns its cells of type T.</summary>
+	static T[] progressCells<T>(MainScene scene)
+	{
+		scene.navigation.menuScreenButton_pressed(scene.screens["ProgressScreen"]);
+		Engine.Run(1.5f);
+		Assert.Equal("ProgressScreen", World.Current(scene).name);
+		return World.Current(scene).GetComponent<ProgressPanel>().progressGrid.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).ToArray();
 	}
 
 	[Fact]

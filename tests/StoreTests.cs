@@ -158,21 +158,24 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void ProgrammeCellOpensABoughtFileElseTheProductScreen()
+	public void ProgrammesScreenListsTheProductsAndATapOpensTheBoughtGuideElseTheProductScreen()
 	{
 		MainScene scene = withContent(() => signIn(Demo, "demo1234"));
 		NetworkManager.Instance.downloadUserPurchases(User.currentUser);
 		World.Until(() => Purchase.withId(1).fileExists, "the guide's download");
-		ProgramCell guide = cell(scene, 1), programme = cell(scene, 2);
-		Engine.Step(0.05f);
+		ProgramCell[] cells = programmes(scene);
+		Assert.Equal(new[] { "Training guide", "Twelve week programme" }, cells.Select(c => c.text.text));
+		Assert.Equal(new[] { "$4.99", "$9.99" }, cells.Select(c => c.priceLabel.text));
+		Assert.Equal(8, cells[1].image.sprite.texture.width);
 
-		guide.OnPointerClick(null);
-		Assert.True(World.Logged("Viewer opened PDF " + Purchase.withId(1).filePath));
+		cells[0].OnPointerClick(null);
+		cells[0].OnPointerClick(null);
+		Assert.Single(World.Log, l => l == "Viewer opened PDF " + Purchase.withId(1).filePath);
 		Engine.Run(1.3f);
-		programme.OnPointerClick(null);
+		cells[1].OnPointerClick(null);
 		Assert.Equal("ProductScreen", World.Current(scene).name);
 		Engine.Step(0.05f);
-		Assert.Equal(programme.purchase.title, World.Current(scene).GetComponent<ProductPanel>().titleLabel.text);
+		Assert.Equal("$9.99", World.Current(scene).GetComponent<ProductPanel>().buttonLabel.text);
 	}
 
 	[Fact]
@@ -186,13 +189,12 @@ public class StoreTests
 		NetworkManager.Instance.downloadPurchase(Purchase.withId(1));
 		NetworkManager.Instance.downloadPurchase(Purchase.withId(2));
 		World.Until(() => Purchase.withId(1).fileExists && Purchase.withId(2).fileExists, "the downloads");
-		ProgramCell guide = cell(scene, 1), programme = cell(scene, 2);
-		Engine.Step(0.05f);
+		ProgramCell[] cells = programmes(scene);
 
-		programme.OnPointerClick(null);
+		cells[1].OnPointerClick(null);
 		Assert.True(World.Logged("Viewer opened Program " + Purchase.withId(2).filePath));
 		Engine.Run(1.3f);
-		guide.OnPointerClick(null);
+		cells[0].OnPointerClick(null);
 		Assert.Equal("ProductScreen", World.Current(scene).name);
 		Assert.False(World.Logged("Viewer opened PDF"));
 	}
@@ -247,14 +249,9 @@ public class StoreTests
 		return World.Current(scene).GetComponent<ProductPanel>();
 	}
 
-	static ProgramCell cell(MainScene scene, int purchaseId)
+	static ProgramCell[] programmes(MainScene scene)
 	{
-		GameObject prefab = MainScene.Wired(MainScene.Prefab("ProgramCell", typeof(ProgramCell)));
-		MainScene.Set(prefab, "productScreenPrefab", scene.screens["ProductScreen"]);
-		ProgramCell cell = UnityEngine.Object.Instantiate(prefab).GetComponent<ProgramCell>();
-		cell.transform.SetParent(World.Current(scene).transform, false);
-		cell.purchase = Purchase.withId(purchaseId);
-		return cell;
+		return children<ProgramCell>(open<ProgramsPanel>(scene, "ProgramsScreen").gridLayout);
 	}
 
 	static T[] children<T>(Component parent)
