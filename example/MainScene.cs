@@ -65,7 +65,13 @@ public class MainScene
 		Set(noProgressCell, "progressPhotoScreenGameObject", progressPhoto);
 		Set(progress, "noProgressCellPrefab", noProgressCell);
 		Set(share, "photoCellPrefab", Prefab("PhotoCell", typeof(Image)));
-		share.GetComponent<SharePhototScreen>().switchTexures = new[] { BlankTexture(64, 64), BlankTexture(64, 64), BlankTexture(64, 64) };
+		// The photo grid's own RectTransform, over the upper half of the screen above the list.
+		SharePhototScreen shareScreen = share.GetComponent<SharePhototScreen>();
+		shareScreen.photoGrid = child<GridLayoutGroup>(share, "photoGrid");
+		shareScreen.photoGridRectTransfrom = shareScreen.photoGrid.GetComponent<RectTransform>();
+		stretch(shareScreen.photoGridRectTransfrom);
+		shareScreen.photoGridRectTransfrom.anchorMin = new Vector2(0, 0.5f);
+		shareScreen.switchTexures = new[] { BlankTexture(64, 64), BlankTexture(64, 64), BlankTexture(64, 64) };
 		foreach (GameObject screen in scene.screens.Values) {
 			foreach (MonoBehaviour script in screen.GetComponents<MonoBehaviour>()) {
 				Wire(script);

@@ -103,6 +103,7 @@ public class ResultsPanel : MonoBehaviour
 			user.tokens = user.tokens + 3;
 			user.sprints_completed = user.sprints_completed + 1;
 			user.update();
+			NetworkManager.Instance.incrementTokens(user);
 			NavigationController.Instance.setUserDetails(user);
 			popup.showWithDelay(2f);
 		}

@@ -304,8 +304,8 @@ public class SharePhototScreen : MonoBehaviour
 		{
 			for (int j = 0; j < imageTexture.width; j++)
 			{
-				// Only border pixels are painted; inside a tile, j jumps ahead by a tile width,
-				// and SetPixels fills the tiles below.
+				// Only border pixels are painted; inside a tile, j (with the loop's own j++) jumps
+				// ahead to the next frame, and SetPixels fills the tiles below.
 				if (i <=padding || i >= imageTexture.height - padding-1 ||
 					    j <= padding || j >= imageTexture.width - padding-1 ||
 					    (j >= padding + leftTex.width-1 && j <= padding*2 + leftTex.width+1) ||
@@ -315,7 +315,7 @@ public class SharePhototScreen : MonoBehaviour
 				}
 				else
 				{
-					j += leftTex.width;
+					j += leftTex.width - 3;
 				}
 			}
 		}

@@ -121,8 +121,9 @@ public class LoginTests
 		Assert.Equal(FB.account.id, user.facebook_id);
 		Assert.Equal(FB.account.email, user.email);
 		Assert.Equal("0 Store Tokens", scene.navigation.tokensLabel.text);
-		// The server gives a new Facebook user no profile image, so the download fails on its thread.
-		World.Until(() => World.Logged("Download Profile"), "the profile image download");
+		// The server gives a new Facebook user a 64 px placeholder avatar, which the menu then shows.
+		World.Until(() => scene.navigation.profileImage.sprite != null && scene.navigation.profileImage.sprite.texture.width == 64, "the profile image");
+		Assert.DoesNotContain(World.Log, l => l.Contains("Exception"));
 	}
 
 	[Fact]

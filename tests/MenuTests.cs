@@ -96,7 +96,7 @@ public class MenuTests
 		MainScene scene = World.Start();
 		World.Current(scene).GetComponent<LoginPanel>().facebookLogin_clicked();
 		World.Until(() => World.Current(scene).name == "HomeScreen", "home");
-		scene.navigation.profileImage.sprite = MainScene.BlankSprite(8, 8);
+		World.Until(() => scene.navigation.profileImage.sprite != null && scene.navigation.profileImage.sprite.texture.width == 64, "the profile image");
 		scene.navigation.logout_clicked();
 		shows(scene, "LoginScreen");
 		Assert.False(FB.IsLoggedIn);

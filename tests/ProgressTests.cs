@@ -164,8 +164,9 @@ public class ProgressTests
 		assertColor(Color.black, leftHalf(cells[1]));
 		assertColor(new Color(0.6f, 0.6f, 1f), leftHalf(cells[2]));
 		assertColor(new Color(0, 0, 1), leftHalf(cells[3]));
+		// The grid is the upper half of the 1080x1920 canvas: two rows fit its height, one row its width.
 		Vector2 twoRows = share.photoGrid.cellSize;
-		Assert.Equal(W / (float)H, twoRows.x / twoRows.y, 3);
+		Assert.Equal(new Vector2(304, 456), twoRows);
 
 		share.typeSwitch_click((int)PhotoType.FRONT);
 		cells = photoCells(share);
@@ -173,8 +174,7 @@ public class ProgressTests
 		assertColor(new Color(0.6f, 0.6f, 0.6f), leftHalf(cells[0]));
 		assertColor(Color.black, leftHalf(cells[1]));
 		Vector2 oneRow = share.photoGrid.cellSize;
-		Assert.Equal(W / (float)H, oneRow.x / oneRow.y, 3);
-		Assert.True(oneRow.y > twoRows.y, "one row of photos is taller than two");
+		Assert.Equal(new Vector2(516, 774), oneRow);
 
 		share.typeSwitch_click((int)PhotoType.SIDE);
 		cells = photoCells(share);
@@ -247,6 +247,9 @@ public class ProgressTests
 		assertColor(Color.white, collage.GetPixel(0, 0), 0.06f);
 		assertColor(Color.white, collage.GetPixel(W + 7, H / 2), 0.06f);
 		assertColor(Color.white, collage.GetPixel(W / 2, H + 7), 0.06f);
+		foreach (int x in new[] { W + 5, W + 6, 2 * W + 10, 2 * W + 11, 2 * W + 12 }) {
+			assertColor(Color.white, collage.GetPixel(x, H / 2), 0.06f);
+		}
 		int left = 5 + W / 4, right = 10 + W + W / 4, lower = 5 + H / 2, upper = 10 + H + H / 2;
 		assertColor(new Color(0.6f, 0.6f, 0.6f), collage.GetPixel(left, lower), 0.06f);
 		assertColor(Color.black, collage.GetPixel(right, lower), 0.06f);

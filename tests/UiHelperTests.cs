@@ -153,6 +153,10 @@ public class UiHelperTests
 		Assert.Equal(Color.gray, hover.theText.color);
 		hover.OnPointerExit(new PointerEventData(null));
 		Assert.Equal(Color.white, hover.theText.color);
+		hover.OnPointerEnter(new PointerEventData(null));
+		hover.gameObject.SetActive(false);
+		hover.gameObject.SetActive(true);
+		Assert.Equal(Color.white, hover.theText.color);
 
 		GameObject field = view("Email", typeof(FixInputFieldCaret));
 		GameObject caret = view("Email Input Caret");

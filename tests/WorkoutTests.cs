@@ -215,6 +215,10 @@ public class WorkoutTests
 	public void TheThirdDayOfASprintGivesTokensAndTheResultsListCommentsAndOpenBlogPosts()
 	{
 		MainScene scene = Home();
+		CreateUserResponse created = null;
+		NetworkManager.Instance.createUser(r => created = r, "sprint" + Guid.NewGuid().ToString("N") + "@example.com", "secret12");
+		World.Until(() => created != null, "a new user");
+		DatabaseManager.SharedManager.save(created.user);
 		Completed(2, 3);
 		scene.navigation.replaceScreenWithGameObject(scene.screens["ResultsScreen"]);
 		ResultsPanel panel = Open<ResultsPanel>(scene, "ResultsScreen");
@@ -223,13 +227,19 @@ public class WorkoutTests
 		Assert.Equal(1f, panel.leftStarImage.fillAmount);
 		Assert.Equal("You have completed the sprint!", panel.infoLabel.text);
 		Assert.Equal(new[] { 3, 1 }, new[] { user.tokens, user.sprints_completed });
-		Assert.Equal(DateTime.Today, user.last_completed_sprint_date.Date);
+		Assert.Equal(DateTime.Today, user.last_completed_sprint_date);
 		Assert.Equal("3 Store Tokens", scene.navigation.tokensLabel.text);
 		Assert.Equal("3", panel.popupTokensLabel.text);
 		Engine.Run(1f);
 		Assert.NotEqual(0, panel.popup.popupRectTransform.anchoredPosition.y);
 		Engine.Run(1.5f);
 		Assert.Equal(0, panel.popup.popupRectTransform.anchoredPosition.y);
+		// The reward is handed on to the server, and the user it returns keeps the sprint.
+		GetUserRecordsResponse record = null;
+		NetworkManager.Instance.getUserRecord(r => record = r, user.email);
+		World.Until(() => record != null, "the server's record");
+		Assert.Equal(new[] { 3, 1 }, new[] { record.user.tokens, record.user.sprints_completed });
+		Assert.Equal(DateTime.Today, User.currentUser.last_completed_sprint_date);
 
 		Assert.Equal(new[] { Jane, Alex }, Cells<CommentCell>(panel.commentsGrid).Select(c => c.commentLabel.text));
 
@@ -252,7 +262,7 @@ public class WorkoutTests
 	{
 		MainScene scene = Home();
 		Sql("DELETE FROM Comment");
-		var cases = new[] { new { fixes = new int[0], sprint = DateTime.MinValue, stars = 1 / 3f, text = "One day down, two to go." }, new { fixes = new[] { 1, 3 }, sprint = DateTime.MinValue, stars = 2 / 3f, text = "Two days complete, one to go." }, new { fixes = new[] { 2, 3 }, sprint = DateTime.Today.AddDays(-2), stars = 2 / 3f, text = "Two days complete, one to go." }, new { fixes = new[] { 2, 3 }, sprint = DateTime.Today.AddDays(-1), stars = 1 / 3f, text = "One day down, two to go." } };
+		var cases = new[] { new { fixes = new int[0], sprint = DateTime.MinValue, stars = 1 / 3f, text = "One day down, two to go." }, new { fixes = new[] { 1, 3 }, sprint = DateTime.MinValue, stars = 2 / 3f, text = "Two days complete, one to go." }, new { fixes = new[] { 2, 3 }, sprint = DailyFix.todaysDailyFix.date.AddDays(-2), stars = 2 / 3f, text = "Two days complete, one to go." }, new { fixes = new[] { 2, 3 }, sprint = DateTime.Today.AddDays(-1), stars = 1 / 3f, text = "One day down, two to go." } };
 		foreach (var c in cases) {
 			Sql("DELETE FROM UserCompletedDailyFixes");
 			Completed(c.fixes);

@@ -113,12 +113,18 @@ namespace UnityEngine
 			if (active(c)) call(c, "OnEnable", new object[0], false);
 		}
 
-		/// <summary>Wakes every component of an object tree that is active and not awake yet.</summary>
-		internal static void wake(GameObject go)
+		/// <summary>
+		/// Wakes every component of an object tree that is active and not awake yet; on activation
+		/// (enable), the awake ones that are enabled get OnEnable again.
+		/// </summary>
+		internal static void wake(GameObject go, bool enable = false)
 		{
 			if (!go.activeInHierarchy) return;
-			foreach (Component c in go.m_components.ToArray()) awake(c);
-			foreach (Transform child in go.transform.m_children.ToArray()) wake(child.gameObject);
+			foreach (Component c in go.m_components.ToArray()) {
+				if (enable && c.m_awoken && active(c)) call(c, "OnEnable", new object[0], false);
+				else awake(c);
+			}
+			foreach (Transform child in go.transform.m_children.ToArray()) wake(child.gameObject, enable);
 		}
 
 		/// <summary>Calls a method by name on a component; exceptions are logged, as the engine does.</summary>

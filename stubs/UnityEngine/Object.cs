@@ -72,7 +72,7 @@ namespace UnityEngine
 		{
 			if (m_IsActive == value) return;
 			m_IsActive = value;
-			if (value && activeInHierarchy && inScene) Engine.wake(this);
+			if (value && activeInHierarchy && inScene) Engine.wake(this, true);
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
