@@ -11,7 +11,7 @@ public class BlogCell : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
 	/// <summary>
 	/// Shared by every blog cell, so one tap locks out taps on all of them.
 	/// </summary>
-	private static float m_lastPressTime = Time.time;
+	private static float m_lastPressTime = float.NegativeInfinity;
 	
 	public Image image;
 	public string url;

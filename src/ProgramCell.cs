@@ -16,7 +16,7 @@ public class ProgramCell : MonoBehaviour, IPointerClickHandler
 	/// <summary>
 	/// Shared across all program cells, so the 1.2-second lockout covers every cell.
 	/// </summary>
-	private static float m_lastPressTime = Time.time;
+	private static float m_lastPressTime = float.NegativeInfinity;
 
 	private float m_touchStartTime;
 	private float m_movementTolerence;

@@ -10,7 +10,7 @@ public class ProgressCell : MonoBehaviour, IPointerClickHandler
 	/// <summary>
 	/// Shared across all progress cells, so taps anywhere in the list are locked out together.
 	/// </summary>
-	private static float m_lastPressTime = Time.time;
+	private static float m_lastPressTime = float.NegativeInfinity;
 	public GameObject sharePhototScreenPrefab;
 	public ZaltaZa.ProgressPhoto progressPhoto;
 	public LayoutElement layout;

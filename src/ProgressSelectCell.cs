@@ -11,7 +11,7 @@ public class ProgressSelectCell : MonoBehaviour, IPointerClickHandler
 	/// <summary>
 	/// Shared by every select cell, so picking one blocks all others for 1.2 seconds.
 	/// </summary>
-	private static float m_lastPressTime = Time.time;
+	private static float m_lastPressTime = float.NegativeInfinity;
 	public ZaltaZa.ProgressPhoto progressPhoto;
 	public SharePhototScreen sharePhotoScreen;
 	public LayoutElement layout;

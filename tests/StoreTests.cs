@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -209,10 +208,9 @@ public class StoreTests
 		MainScene scene = MainScene.Build();
 		World.Until(() => BlogPost.latestBlogPosts(30).Count(p => p.textureExists) == 5 && Purchase.allProducts.Count(p => p.textureExists) == 2
 			&& BonusContent.allBonusContents.Count(b => b.textureExists) == 3, "content");
-		// The taps' static lockouts start from Time.time when their types initialise.
-		RuntimeHelpers.RunClassConstructor(typeof(BlogCell).TypeHandle);
-		RuntimeHelpers.RunClassConstructor(typeof(ProgramCell).TypeHandle);
-		Engine.Run(1.5f);
+		// The cells' types load now, as on the first screen that shows them: a tap right after is taken.
+		typeof(BlogCell).TypeInitializer.Invoke(null, null);
+		typeof(ProgramCell).TypeInitializer.Invoke(null, null);
 		return scene;
 	}
 
