@@ -338,7 +338,7 @@ public class ResultsPanel : MonoBehaviour
 			// cell.
 			foreach (CommentCell cell in m_commentCellList)
 			{				
-				if (cell.comment.id == comment.id) {
+				if (cell.comment != null && cell.comment.id == comment.id) {
 					try {
 						Debug.Log("cell found: " + comment.user_name + " " + comment.textureExists);
 

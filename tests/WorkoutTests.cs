@@ -278,6 +278,14 @@ public class WorkoutTests
 			scene.navigation.replaceScreenWithGameObject(scene.screens["ProgressPhotoScreen"]);
 			Open<RectTransform>(scene, "ProgressPhotoScreen");
 		}
+
+		// A comment image that arrives while only the placeholder cell shows passes it by.
+		scene.navigation.replaceScreenWithGameObject(scene.screens["ResultsScreen"]);
+		Open<ResultsPanel>(scene, "ResultsScreen");
+		bool downloaded = false;
+		NetworkManager.Instance.downloadCommentImages(new List<Comment> { new Comment { id = 9, user_id = "902", image = World.Server + "/files/avatars/902.png" } }, () => downloaded = true);
+		World.Until(() => downloaded, "the comment image");
+		Assert.DoesNotContain(World.Log, l => l.Contains("Exception"));
 	}
 
 	[Fact]
