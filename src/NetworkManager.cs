@@ -393,7 +393,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		}
 		Debug.Log(email + "  " + forename + " " + surname);
 		var www = new WWW(serverAddress + "/api/v1/create_user_record", fields);
-		sendRequest<CreateUserResponse>(NotifyResponse, www);
+		sendRequest<CreateUserResponse>(NotifyResponse, www, fields);
 	}
 
 	public void createUser(Action<CreateUserResponse> NotifyResponse, string email, string forename, string surname, string gender, string facebookID){
@@ -405,7 +405,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("first_name", forename);
 		fields.AddField("last_name", surname);
 		var www = new WWW(serverAddress + "/api/v1/create_user_record", fields);
-		sendRequest<CreateUserResponse>(NotifyResponse, www);
+		sendRequest<CreateUserResponse>(NotifyResponse, www, fields);
 	}
 
 	public void createFacebookUser(Action<CreateUserResponse> NotifyResponse, FacebookUserInfo fb){
@@ -417,7 +417,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("first_name", fb.first_name);
 		fields.AddField("last_name", fb.last_name);
 		var www = new WWW(serverAddress + "/api/v1/create_user_record", fields);
-		sendRequest<CreateUserResponse>(NotifyResponse, www);
+		sendRequest<CreateUserResponse>(NotifyResponse, www, fields);
 	}
 
 	public void authenticate(Action<AuthenticateUserResponse> NotifyResponses, string email, string password){
@@ -426,7 +426,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("email", email);
 		fields.AddField("password", password);
 		var www = new WWW(serverAddress + "/api/v1/authenticate_user", fields);
-		sendRequest<AuthenticateUserResponse>(NotifyResponses, www);
+		sendRequest<AuthenticateUserResponse>(NotifyResponses, www, fields);
 	}
 
 	public void forgotPassword(Action<ForgotPasswordResponse> NotifyResponses, string email) {
@@ -434,7 +434,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("email", email);
 		var www = new WWW(serverAddress + "/api/v1/forgot_password", fields);
-		sendRequest<ForgotPasswordResponse>(NotifyResponses, www);
+		sendRequest<ForgotPasswordResponse>(NotifyResponses, www, fields);
 	}
 	#endregion
 
@@ -445,7 +445,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("daily_fix_id", dailyfix.id.ToString());
 		fields.AddField("comment", comment);
 		var www = new WWW(serverAddress + "/api/v1/add_daily_fix_comment", fields);
-		sendRequest<CommentResponse>(NotifyResponses, www);
+		sendRequest<CommentResponse>(NotifyResponses, www, fields);
 	}
 
 	public void getContent(Action<ContentResponse> NotifyResponses, string date){
@@ -453,7 +453,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("since_date_time", date);
 		var www = new WWW(serverAddress + "/api/v1/get_content", fields);
-		sendRequest<ContentResponse>(NotifyResponses, www);
+		sendRequest<ContentResponse>(NotifyResponses, www, fields);
 	}
 
 	public void getUserRecord(Action<GetUserRecordsResponse> NotifyResponses, string email){
@@ -461,14 +461,14 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("email", email);
 		var www = new WWW(serverAddress + "/api/v1/get_user_record", fields);
-		sendRequest<GetUserRecordsResponse>(NotifyResponses, www);
+		sendRequest<GetUserRecordsResponse>(NotifyResponses, www, fields);
 	}
 
 	public void getPositiveComments(Action<CommentResponse> NotifyResponses){
 		var fields = new WWWForm();
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		var www = new WWW(serverAddress + "/api/v1/get_positive_daily_fix_comments", fields);
-		sendRequest<CommentResponse>(NotifyResponses, www);
+		sendRequest<CommentResponse>(NotifyResponses, www, fields);
 	}
 
 	public void getDailyFixComments(Action<CommentResponse> NotifyResponses, DailyFix fix){
@@ -476,7 +476,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("api_key", "API_KEY_PLACEHOLDER");
 		fields.AddField("daily_fix_id", fix.id.ToString());
 		var www = new WWW(serverAddress + "/api/v1/get_daily_fix_comments", fields);
-		sendRequest<CommentResponse>(NotifyResponses, www);
+		sendRequest<CommentResponse>(NotifyResponses, www, fields);
 	}
 
 	public void purchaseContent(Action<PurchaseBonusContentResponse> NotifyResponses, User user, BonusContent bonusContent){
@@ -485,7 +485,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("email", user.email);
 		fields.AddField("content_id", bonusContent.id);
 		var www = new WWW(serverAddress + "/api/v1/purchase_bonus_content", fields);
-		sendRequest<PurchaseBonusContentResponse>(NotifyResponses, www);
+		sendRequest<PurchaseBonusContentResponse>(NotifyResponses, www, fields);
 	}
 
 	public void incrementTokens(Action<IncrementUserTokensResponse> NotifyResponses, string email, int tokensToAdd){
@@ -495,7 +495,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		form.AddField("email", email);
 		form.AddField("tokens", tokensToAdd);
 		var wwww = new WWW(url, form);
-		sendRequest<IncrementUserTokensResponse>(NotifyResponses, wwww);
+		sendRequest<IncrementUserTokensResponse>(NotifyResponses, wwww, form);
 	}
 
 	public void uploadProfileImage(Action<CreateUserResponse> NotifyResponses, string email, byte[] imageData){
@@ -505,22 +505,22 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		fields.AddField("image_identifier", "0");
 		fields.AddBinaryData("image", imageData);
 		var www = new WWW(serverAddress + "/api/v1/update_user_profile_image", fields);
-		sendRequest<CreateUserResponse>(NotifyResponses, www);
+		sendRequest<CreateUserResponse>(NotifyResponses, www, fields);
 	}
 
 	#region request processors
-		public void sendRequest<T>(Action<T> NotifyResponse, WWW url) {
-			StartCoroutine(processRequest<T>(NotifyResponse, url, 0));
+		public void sendRequest<T>(Action<T> NotifyResponse, WWW url, WWWForm form) {
+			StartCoroutine(processRequest<T>(NotifyResponse, url, 0, form));
 		}
 
-		IEnumerator processRequest <T>(Action<T> NotifyResponse, WWW url, int count) {
+		IEnumerator processRequest <T>(Action<T> NotifyResponse, WWW url, int count, WWWForm form) {
 			Debug.Log ("NetworkManager.processRequest: " + url.url);
 			yield return url;
 			Debug.Log ("response: " + url.text);
 			if(!string.IsNullOrEmpty(url.error)) {
 				print(url.url + " - error - " + url.error);
 				if (count < 5) {
-					StartCoroutine(processRequest(NotifyResponse, url, count + 1));
+					StartCoroutine(processRequest(NotifyResponse, new WWW(url.url, form), count + 1, form));
 				}
 			} else {
 				T response = ResourceHelper.DecodeObject<T>(url.text);

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using ZaltaZa;
@@ -202,7 +204,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void ARefusedCallReachesTheCallbackWithItsErrorAndADownServerIsRetriedWithoutIt()
+	public void ARefusedCallReachesTheCallbackWithItsErrorAndAFailedRequestIsSentAgain()
 	{
 		World.Reset();
 		User user = NewServerUser("refused");
@@ -215,6 +217,7 @@ public class NetworkTests
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
 		NetworkManager.serverAddress = "http://127.0.0.1:" + port;
+		HttpListener flaky = new HttpListener();
 		try {
 			bool called = false;
 			Net.forgotPassword(r => called = true, user.email);
@@ -223,7 +226,27 @@ public class NetworkTests
 			Engine.RunUntil(() => called, 1f);
 			Assert.False(called);
 			Assert.Equal(6, World.Log.Count(l => l.StartsWith(error)));
+
+			// A server that fails once is sent the same form again, and its reply reaches the callback.
+			flaky.Prefixes.Add(NetworkManager.serverAddress + "/");
+			flaky.Start();
+			List<string> forms = new List<string>();
+			new Thread(() => {
+				for (int i = 0; i < 2; i++) {
+					HttpListenerContext c = flaky.GetContext();
+					forms.Add(new StreamReader(c.Request.InputStream).ReadToEnd());
+					c.Response.StatusCode = i == 0 ? 500 : 200;
+					byte[] body = Encoding.UTF8.GetBytes("{\"error\":\"\"}");
+					c.Response.OutputStream.Write(body, 0, body.Length);
+					c.Response.Close();
+				}
+			}) { IsBackground = true }.Start();
+			Assert.Equal("", Reply<ForgotPasswordResponse>(cb => Net.forgotPassword(cb, user.email)).error);
+			Assert.Equal(2, forms.Count);
+			Assert.Equal(forms[0], forms[1]);
+			Assert.Contains(Uri.EscapeDataString(user.email), forms[1]);
 		} finally {
+			flaky.Close();
 			NetworkManager.serverAddress = World.Server;
 		}
 	}
