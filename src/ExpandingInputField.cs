@@ -29,8 +29,8 @@ public class ExpandingInputField : UIBehaviour {
         Vector2 extents = inf.textComponent.rectTransform.rect.size;
         var settings = inf.textComponent.GetGenerationSettings(extents);
         settings.generateOutOfBounds = false;
-        // The extra 10 is added on top of the generated text height.
-        float req_H = new TextGenerator().GetPreferredHeight(txt, settings) + 10;
+        // The generated height is in pixels, so it is divided by pixels per unit; the extra 10 is added on top.
+        float req_H = new TextGenerator().GetPreferredHeight(txt, settings) / inf.textComponent.pixelsPerUnit + 10;
 
         inputparent.preferredHeight = Mathf.Max(minHeight, req_H);
     }
@@ -59,7 +59,7 @@ public class ExpandingInputField : UIBehaviour {
     }
 
     /// <summary>
-    /// Preferred text height at the current width, plus 10.
+    /// Preferred text height at the current width, in canvas units, plus 10.
     /// </summary>
     float getRequiredHeight()
     {
@@ -67,6 +67,6 @@ public class ExpandingInputField : UIBehaviour {
         Vector2 extents = inf.textComponent.rectTransform.rect.size;
         var settings = inf.textComponent.GetGenerationSettings(extents);
         settings.generateOutOfBounds = false;
-        return new TextGenerator().GetPreferredHeight(txt, settings) + 10;
+        return new TextGenerator().GetPreferredHeight(txt, settings) / inf.textComponent.pixelsPerUnit + 10;
     }
 }

@@ -137,15 +137,21 @@ public class UiHelperTests
 	public void InputHelpersFollowTheirEvents()
 	{
 		World.Start();
+		// On a canvas scaled to twice the screen's pixels the field still grows in canvas units: five lines of 20 are 5 x 23, plus 10.
+		NavigationController.Instance.canvasRectTransform.GetComponent<Canvas>().scaleFactor = 2;
 		ExpandingInputField expanding = instance<ExpandingInputField>(typeof(InputField));
 		expanding.inputparent.preferredHeight = 50;
 		expanding.GetComponent<InputField>().textComponent.fontSize = 20;
 		Engine.Step();
 		InputField input = expanding.GetComponent<InputField>();
 		input.text = string.Join("\n", new[] { "one", "two", "three", "four", "five" });
-		Assert.True(expanding.inputparent.preferredHeight > 100);
+		Assert.Equal(125, expanding.inputparent.preferredHeight, 3);
 		input.text = "one";
 		Assert.Equal(50, expanding.inputparent.preferredHeight);
+		input.text = string.Join("\n", new[] { "one", "two", "three", "four", "five" });
+		expanding.textbox_deselect();
+		expanding.textbox_select();
+		Assert.Equal(125, expanding.inputparent.preferredHeight, 3);
 
 		ButtonFontColorHover hover = instance<ButtonFontColorHover>();
 		Assert.Equal(Color.white, hover.theText.color);

@@ -12,6 +12,9 @@ namespace UnityEngine
 {
 	public sealed class Canvas : Behaviour
 	{
+		/// <summary>Screen pixels per canvas unit, as a canvas scaler sets it.</summary>
+		public float scaleFactor { get; set; } = 1;
+
 		/// <summary>A root canvas takes the screen's size.</summary>
 		void Awake()
 		{
@@ -138,9 +141,20 @@ namespace UnityEngine.UI
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 		public int resizeTextMaxSize { get { return m_ResizeTextMaxSize; } set { m_ResizeTextMaxSize = value; } }
 
+		/// <summary>The scale factor of the nearest canvas above: text is generated in its pixels.</summary>
+		public float pixelsPerUnit
+		{
+			get
+			{
+				for (Transform t = transform; t != null; t = t.parent)
+					if (t.GetComponent<Canvas>() != null) return t.GetComponent<Canvas>().scaleFactor;
+				return 1;
+			}
+		}
+
 		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
 		{
-			return new TextGenerationSettings { generationExtents = extents, fontSize = m_FontSize, lineSpacing = 1, generateOutOfBounds = true };
+			return new TextGenerationSettings { generationExtents = extents, fontSize = m_FontSize, lineSpacing = 1, scaleFactor = pixelsPerUnit, generateOutOfBounds = true };
 		}
 	}
 
@@ -149,10 +163,14 @@ namespace UnityEngine.UI
 		public Vector2 generationExtents;
 		public int fontSize;
 		public float lineSpacing;
+		public float scaleFactor;
 		public bool generateOutOfBounds;
 	}
 
-	/// <summary>Measures text with a plain estimate: characters half the font size wide, wrapped at the width.</summary>
+	/// <summary>
+	/// Measures text with a plain estimate: characters half the font size wide, wrapped at the width;
+	/// the height is in pixels, the settings' scale factor times canvas units.
+	/// </summary>
 	public class TextGenerator
 	{
 		public float GetPreferredHeight(string str, TextGenerationSettings settings)
@@ -161,7 +179,7 @@ namespace UnityEngine.UI
 			float charWidth = Math.Max(1, settings.fontSize) * 0.5f;
 			int perLine = settings.generationExtents.x > charWidth ? (int)(settings.generationExtents.x / charWidth) : int.MaxValue;
 			int lines = plain.Split('\n').Sum(line => Math.Max(1, (line.Length + perLine - 1) / perLine));
-			return lines * settings.fontSize * 1.15f * Math.Max(1f, settings.lineSpacing);
+			return lines * settings.fontSize * 1.15f * Math.Max(1f, settings.lineSpacing) * settings.scaleFactor;
 		}
 	}
 
@@ -243,7 +261,7 @@ namespace UnityEngine.UI
 			LayoutElement element = rect.GetComponent<LayoutElement>();
 			if (element != null && element.preferredHeight >= 0) return element.preferredHeight;
 			Text text = rect.GetComponent<Text>();
-			if (text != null) return new TextGenerator().GetPreferredHeight(text.text, text.GetGenerationSettings(rect.rect.size));
+			if (text != null) return new TextGenerator().GetPreferredHeight(text.text, text.GetGenerationSettings(rect.rect.size)) / text.pixelsPerUnit;
 			return rect.rect.height;
 		}
 	}
