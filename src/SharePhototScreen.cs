@@ -190,8 +190,8 @@ public class SharePhototScreen : MonoBehaviour
 			photos = m_user.progressPhotos;
 		}
 
-		// The list is used as returned, with no copy, so the left photo is removed from the user's
-		// own list.
+		// Each read of progressPhotos is a new query, so removing the left photo here leaves the
+		// user's stored photos as they are.
 		photos.RemoveAll (u => u.id == leftPhoto.id);
 
 		// With at most one other photo there is nothing to choose from, so no cells are built.
