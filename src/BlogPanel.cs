@@ -61,6 +61,7 @@ public class BlogPanel : MonoBehaviour {
 					yield return www;
 					
 					Texture2D tex = www.textureNonReadable;
+					www.Dispose ();
 					if (tex != null) {
 						m_blogCellList [i].image.sprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2 (0.5f, 0.5f), 1.0f);
 					}

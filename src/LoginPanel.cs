@@ -407,9 +407,8 @@ public class LoginPanel : MonoBehaviour
         if (!validSignInDetails())
             return false;        
 
-        // The length is counted on the untrimmed text, but the value sent is trimmed. Six spaces
-        // pass this check yet go out as an empty string.
-        if (passwordInput.text.Length < 6)
+        // The length is counted on the trimmed text, as the value sent is trimmed.
+        if (passwordInput.text.Trim().Length < 6)
         {
             setLoginErrorMessage("Pasword must be atleast 6 charactes");
             return false;   

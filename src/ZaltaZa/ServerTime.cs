@@ -13,9 +13,9 @@ namespace ZaltaZa
 
         public string serverTimeString()
         {
-            // Format is fixed and culture-invariant in shape; HH gives 24-hour time, so 13:05
+            // Format is fixed and culture-invariant; HH gives 24-hour time, so 13:05
             // prints as "13:05", not "01:05".
-            return this.server_time.ToString("yyyy-MM-dd HH:mm:ss");
+            return this.server_time.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
