@@ -74,7 +74,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 	}
 
 	public void fetchPositiveDailyFixComments (DailyFix fix) {
-		var thread = UnityThreadHelper.CreateThread(() => getPositiveComments(fix));
+		var thread = UnityThreadHelper.CreateThread(() => DatabaseManager.NewDatabaseManager().save(getPositiveComments(fix)));
 	}
 
 	public void downloadProfileImage (User user) {

@@ -87,13 +87,14 @@ public class NetworkTests
 		var images = new List<BaseContent>();
 		Net.OnImageDownloadComplete += c => images.Add(c);
 		DailyFix fix = new DailyFix { id = 4 };
+		Net.fetchPositiveDailyFixComments(fix);
+		World.Until(() => fix.latestComments().Count == 2, "the positive comments");
+		Assert.Equal(new[] { 1, 3 }, fix.latestComments().Select(c => c.id));
+
 		Net.fetchDailyFixComments(fix);
 		World.Until(() => images.Count == 3, "comment images");
 		Assert.Equal(new[] { 1, 2, 3 }, fix.latestComments().Select(c => c.id));
 		Assert.True(images.All(c => c.textureExists));
-
-		Net.fetchPositiveDailyFixComments(fix);
-		World.Until(() => World.Log.Any(l => l.Contains("Done before breakfast") && !l.Contains("too hard")), "positive comments reply");
 	}
 
 	[Fact]
