@@ -42,7 +42,7 @@ public class BlogPanel : MonoBehaviour {
 		
 		StartCoroutine (setRemainingImages ());
 		
-		Singleton<NetworkManager>.Instance.OnImageDownloadComplete += OnImageDownloadComplete;
+		NetworkManager.Instance.OnImageDownloadComplete += OnImageDownloadComplete;
 	}
 
 	IEnumerator setRemainingImages ()
@@ -169,6 +169,6 @@ public class BlogPanel : MonoBehaviour {
 			Destroy (item.image.gameObject);
 		}
 		// Unsubscribing keeps the network manager from calling a destroyed panel.
-		Singleton<NetworkManager>.Instance.OnImageDownloadComplete -= OnImageDownloadComplete;
+		NetworkManager.Instance.OnImageDownloadComplete -= OnImageDownloadComplete;
 	}
 }

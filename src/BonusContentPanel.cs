@@ -177,7 +177,7 @@ public class BonusContentPanel : MonoBehaviour {
 		purchaseButton.gameObject.SetActive (false);
 		popupTitleLabel.text = "Purchasing Item";
 		popupMessageLabel.text = "Please Wait...";
-		Singleton<NetworkManager>.Instance.purchaseContent(onPurchaseConentResponse, m_currentUser, m_selectedBonuseContent);
+		NetworkManager.Instance.purchaseContent(onPurchaseConentResponse, m_currentUser, m_selectedBonuseContent);
 	}
 	
 	void onPurchaseConentResponse (PurchaseBonusContentResponse response)

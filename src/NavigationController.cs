@@ -46,8 +46,8 @@ public class NavigationController : Singleton<NavigationController>
 		if (m_hasStarted && !pauseStatus && !isDoingFacebookLogin) {
 			Debug.Log(GetType() + " pauseStatus: " + pauseStatus + " fetch data");
 			// Any content fetch still running is cancelled first so two fetches do not overlap.
-			Singleton<NetworkManager>.Instance.cancelExistingContentThread();
-			Singleton<NetworkManager>.Instance.fetchContent();
+			NetworkManager.Instance.cancelExistingContentThread();
+			NetworkManager.Instance.fetchContent();
 		}
 	}
 
@@ -56,7 +56,7 @@ public class NavigationController : Singleton<NavigationController>
 	{
 		Debug.Log (GetType () + " start");
 		DatabaseManager.SharedManager.initialise();
-		Singleton<NetworkManager>.Instance.fetchContent();
+		NetworkManager.Instance.fetchContent();
 
 
 		// The open position is one canvas width to the right, so the menu opens by that offset and

@@ -81,7 +81,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		var thread = UnityThreadHelper.CreateThread(()=> {
 			downloadUserProfileImage(user);
 			UnityThreadHelper.Dispatcher.Dispatch(()=> {
-				Singleton<NavigationController>.Instance.setUserDetails(user);
+				NavigationController.Instance.setUserDetails(user);
 			});
 		});
 	}

@@ -56,7 +56,7 @@ public class ProgressBar : MonoBehaviour {
 		// Forces layout first so the rect sizes read below are current.
 		Canvas.ForceUpdateCanvases();
 
-		var canvasSize = Singleton<NavigationController>.Instance.canvasRectTransform.rect;
+		var canvasSize = NavigationController.Instance.canvasRectTransform.rect;
 
 		float circleAspectRatio = (float)progressRedCircleImage.sprite.texture.height/(float)progressRedCircleImage.sprite.texture.width;
 

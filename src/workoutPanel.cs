@@ -46,7 +46,7 @@ public class WorkoutPanel : MonoBehaviour
 
         // Read once here. Every size in setLayout and the comment font size are fractions of this
         // width.
-        m_canvasWidth = Singleton<NavigationController>.Instance.canvasRectTransform.rect.width;
+        m_canvasWidth = NavigationController.Instance.canvasRectTransform.rect.width;
         if(m_fix != null)
         {
             Debug.Log("Fix: " + m_fix.date);
@@ -63,14 +63,14 @@ public class WorkoutPanel : MonoBehaviour
 
             // These are only added in this branch. OnDestroy removes them unconditionally, which
             // is harmless because removing a handler that was never added does nothing.
-            Singleton<NetworkManager>.Instance.OnExerciseVideoDownloadComplete += OnExerciseVideoDownloadComplete;
-            Singleton<NetworkManager>.Instance.OnImageDownloadComplete += OnImageDownloadComplete;
+            NetworkManager.Instance.OnExerciseVideoDownloadComplete += OnExerciseVideoDownloadComplete;
+            NetworkManager.Instance.OnImageDownloadComplete += OnImageDownloadComplete;
         }
     }
 
     public void startWorkout_click() 
     {
-        Singleton<NavigationController>.Instance.appendScreenWithGameObject(exerciseScreenPrefab, null);
+        NavigationController.Instance.appendScreenWithGameObject(exerciseScreenPrefab, null);
     }
 
     #endregion
@@ -83,8 +83,8 @@ public class WorkoutPanel : MonoBehaviour
     {
         Debug.Log ("OnExerciseVideoDownloadComplete: " + exercise.videoPath);
         
-        if(Singleton<VideoController>.Instance.isActiveAndEnabled &&
-            Singleton<VideoController>.Instance.GetCurrentState() != VideoController.MEDIAPLAYER_STATE.PLAYING &&
+        if(VideoController.Instance.isActiveAndEnabled &&
+            VideoController.Instance.GetCurrentState() != VideoController.MEDIAPLAYER_STATE.PLAYING &&
             m_currentVideoIndex == 0
            ) 
         {
@@ -102,15 +102,15 @@ public class WorkoutPanel : MonoBehaviour
     {
         yield return new WaitForSeconds(1.5f);
 
-        Singleton<VideoController>.Instance.playImage = playImage;
-        Singleton<VideoController>.Instance.m_bAutoPlay = true;
-        Singleton<VideoController>.Instance.m_bLoop = false;
+        VideoController.Instance.playImage = playImage;
+        VideoController.Instance.m_bAutoPlay = true;
+        VideoController.Instance.m_bLoop = false;
 
-        Singleton<VideoController>.Instance.pauseImmeditately = false;
+        VideoController.Instance.pauseImmeditately = false;
 
-        Singleton<VideoController>.Instance.OnReady += video_ready;
-        Singleton<VideoController>.Instance.OnEnd += video_ended;
-        Singleton<VideoController>.Instance.OnUpdateTexture += updateTexture_now;
+        VideoController.Instance.OnReady += video_ready;
+        VideoController.Instance.OnEnd += video_ended;
+        VideoController.Instance.OnUpdateTexture += updateTexture_now;
 
         setNextVideo();
     }
@@ -131,7 +131,7 @@ public class WorkoutPanel : MonoBehaviour
         if(m_fix.exercises[m_currentVideoIndex].exercise.videoExists) 
         {     
             Debug.Log("play video : " + m_currentVideoIndex + " " + m_fix.exercises[m_currentVideoIndex].exercise.videoPath);
-            Singleton<VideoController>.Instance.Load("file://" + m_fix.exercises[m_currentVideoIndex].exercise.videoPath);
+            VideoController.Instance.Load("file://" + m_fix.exercises[m_currentVideoIndex].exercise.videoPath);
             
             m_currentVideoIndex++;
         }
@@ -143,18 +143,18 @@ public class WorkoutPanel : MonoBehaviour
     /// </summary>
     private void video_ready()
     {
-        Singleton<VideoController>.Instance.Play();
+        VideoController.Instance.Play();
 
-        videoImage.sprite = Sprite.Create(Singleton<VideoController>.Instance.m_VideoTexture, 
-            new Rect(0, 0, Singleton<VideoController>.Instance.m_VideoTexture.width, Singleton<VideoController>.Instance.m_VideoTexture.height), 
+        videoImage.sprite = Sprite.Create(VideoController.Instance.m_VideoTexture, 
+            new Rect(0, 0, VideoController.Instance.m_VideoTexture.width, VideoController.Instance.m_VideoTexture.height), 
             new Vector2(0.5f, 0.5f),
             1f
             );
 
-        videoLayout.preferredHeight = Singleton<NavigationController>.Instance.canvasRectTransform.rect.width/Singleton<VideoController>.Instance.m_VideoTexture.width * Singleton<VideoController>.Instance.m_VideoTexture.height;
+        videoLayout.preferredHeight = NavigationController.Instance.canvasRectTransform.rect.width/VideoController.Instance.m_VideoTexture.width * VideoController.Instance.m_VideoTexture.height;
         
-        Debug.Log (GetType().ToString() + " video_ready: " + Singleton<VideoController>.Instance.m_VideoTexture.width + " x " + Singleton<VideoController>.Instance.m_VideoTexture.height + " = " + 
-            videoLayout.minHeight + " can: " + Singleton<NavigationController>.Instance.canvasRectTransform.rect
+        Debug.Log (GetType().ToString() + " video_ready: " + VideoController.Instance.m_VideoTexture.width + " x " + VideoController.Instance.m_VideoTexture.height + " = " + 
+            videoLayout.minHeight + " can: " + NavigationController.Instance.canvasRectTransform.rect
             );
 
     }
@@ -164,16 +164,16 @@ public class WorkoutPanel : MonoBehaviour
     /// </summary>
     private void updateTexture_now()
     {
-        videoImage.sprite = Sprite.Create(Singleton<VideoController>.Instance.m_VideoTexture, 
-            new Rect(0, 0, Singleton<VideoController>.Instance.m_VideoTexture.width, Singleton<VideoController>.Instance.m_VideoTexture.height), 
+        videoImage.sprite = Sprite.Create(VideoController.Instance.m_VideoTexture, 
+            new Rect(0, 0, VideoController.Instance.m_VideoTexture.width, VideoController.Instance.m_VideoTexture.height), 
             new Vector2(0.5f, 0.5f),
             1f
             );
 
-        videoLayout.preferredHeight = Singleton<NavigationController>.Instance.canvasRectTransform.rect.width/Singleton<VideoController>.Instance.m_VideoTexture.width * Singleton<VideoController>.Instance.m_VideoTexture.height;
+        videoLayout.preferredHeight = NavigationController.Instance.canvasRectTransform.rect.width/VideoController.Instance.m_VideoTexture.width * VideoController.Instance.m_VideoTexture.height;
         
-        Debug.Log (GetType().ToString() + " updateTexture_now: " + Singleton<VideoController>.Instance.m_VideoTexture.width + " x " + Singleton<VideoController>.Instance.m_VideoTexture.height + " = " + 
-            videoLayout.minHeight + " can: " + Singleton<NavigationController>.Instance.canvasRectTransform.rect
+        Debug.Log (GetType().ToString() + " updateTexture_now: " + VideoController.Instance.m_VideoTexture.width + " x " + VideoController.Instance.m_VideoTexture.height + " = " + 
+            videoLayout.minHeight + " can: " + NavigationController.Instance.canvasRectTransform.rect
             );
     }
 
@@ -185,7 +185,7 @@ public class WorkoutPanel : MonoBehaviour
     public void toggleVideo_clicked() 
     {
         Debug.Log("click");
-        Singleton<VideoController>.Instance.TogglePlay();
+        VideoController.Instance.TogglePlay();
     }
     #endregion
     /// <summary>
@@ -344,14 +344,14 @@ public class WorkoutPanel : MonoBehaviour
     /// </summary>
     private void OnDestroy() 
     {
-        Singleton<NetworkManager>.Instance.OnExerciseVideoDownloadComplete -= OnExerciseVideoDownloadComplete;
-        Singleton<NetworkManager>.Instance.OnImageDownloadComplete -= OnImageDownloadComplete;
+        NetworkManager.Instance.OnExerciseVideoDownloadComplete -= OnExerciseVideoDownloadComplete;
+        NetworkManager.Instance.OnImageDownloadComplete -= OnImageDownloadComplete;
 
-        Singleton<VideoController>.Instance.OnReady -= video_ready;
-        Singleton<VideoController>.Instance.OnEnd -= video_ended;
-        Singleton<VideoController>.Instance.OnUpdateTexture -= updateTexture_now;
+        VideoController.Instance.OnReady -= video_ready;
+        VideoController.Instance.OnEnd -= video_ended;
+        VideoController.Instance.OnUpdateTexture -= updateTexture_now;
 
-        Singleton<VideoController>.Instance.Stop();
+        VideoController.Instance.Stop();
 
         foreach (ZaltaZa.Comment comment in m_comments) 
         {
