@@ -21,7 +21,7 @@ public class FixProgressTest : MonoBehaviour
 
         var user = new User() { user_id = 1, email = "test", first_name = "test", is_logged_in = true, last_completed_sprint_date = today.AddDays(-5) };
         DatabaseManager.SharedManager.insertOrReplace(user);
-        User eslaUser = User.currentUser;
+        User currentUser = User.currentUser;
 
         // Offset 0 is absent, so no fix for today is added here, and -2 is left out as a gap. All
         // offsets lie inside the seeded range.
@@ -29,12 +29,12 @@ public class FixProgressTest : MonoBehaviour
         foreach (var day in daysToAdd)
         {
             DailyFix fix = DatabaseManager.SharedManager.dailyFix(today.AddDays(day));
-            DatabaseManager.SharedManager.addCompletedDailyFixToUser(eslaUser, fix);
+            DatabaseManager.SharedManager.addCompletedDailyFixToUser(currentUser, fix);
         }
 
-        var doneToday = eslaUser.hasCompletedTodaysDailyFix;
-        var previousCompleted = eslaUser.previousNumberOfCompletedDailyFixes;
-        Debug.Log("User: " + eslaUser.user_id + " " + eslaUser.first_name + " doneToday: " + doneToday + " previousCompleted: " + previousCompleted);
+        var doneToday = currentUser.hasCompletedTodaysDailyFix;
+        var previousCompleted = currentUser.previousNumberOfCompletedDailyFixes;
+        Debug.Log("User: " + currentUser.user_id + " " + currentUser.first_name + " doneToday: " + doneToday + " previousCompleted: " + previousCompleted);
     }
 
     void Update()

@@ -279,7 +279,7 @@ public class LoginPanel : MonoBehaviour
 	private void facebookInitiateLogin()
 	{
 		// The flag is set before any async Facebook call starts. It is cleared only in
-		// resisterFacebookUser, so a failed or cancelled login leaves it set.
+		// registerFacebookUser, so a failed or cancelled login leaves it set.
 		NavigationController.Instance.isDoingFacebookLogin = true;
 
 		// The steps run in a chain. If the SDK is not initialised it runs Init, then login, then
@@ -315,13 +315,13 @@ public class LoginPanel : MonoBehaviour
         }
    	}
 
-    private void resisterFacebookUser(FacebookUserInfo fb)
+    private void registerFacebookUser(FacebookUserInfo fb)
     {
-        Debug.Log(this.GetType().ToString() + " resisterFacebookUser");
+        Debug.Log(this.GetType().ToString() + " registerFacebookUser");
         GalveLioPlugin.SharedManager.ShowToast("Signing In. Please Wait...", true);
 
         NavigationController.Instance.isDoingFacebookLogin = false;
-        NetworkManager.Instance.createFacebookUser(onCreatureFacebookUserResponse, fb);
+        NetworkManager.Instance.createFacebookUser(onCreateFacebookUserResponse, fb);
     }
 
 	private void OnInitComplete()
@@ -390,7 +390,7 @@ public class LoginPanel : MonoBehaviour
             // missing depend on the decoder.
             FacebookUserInfo fb = ResourceHelper.DecodeObject<FacebookUserInfo>(result.RawResult);
 
-            resisterFacebookUser(fb);
+            registerFacebookUser(fb);
         }
         else
         {
@@ -475,7 +475,7 @@ public class LoginPanel : MonoBehaviour
         setPopUp(m_displayEmailRegister);
         showHideEmailLoading(true);
         
-        NetworkManager.Instance.createUser(onCreatureUserResponse, emailInput.text.Trim(), passwordInput.text.Trim(), firstNameInput.text.Trim(), lastNameInput.text.Trim());
+        NetworkManager.Instance.createUser(onCreateUserResponse, emailInput.text.Trim(), passwordInput.text.Trim(), firstNameInput.text.Trim(), lastNameInput.text.Trim());
     }
 
     public void onAuthenticateResponse(AuthenticateUserResponse response)
@@ -529,9 +529,9 @@ public class LoginPanel : MonoBehaviour
         showHideEmailLoading(false);
     }
 
-    public void onCreatureUserResponse(CreateUserResponse response)
+    public void onCreateUserResponse(CreateUserResponse response)
     {
-        Debug.Log(this.GetType().ToString() + " onCreatureUserResponse " + response);
+        Debug.Log(this.GetType().ToString() + " onCreateUserResponse " + response);
 
         if (response.success && response.error.Length < 3)
         {       
@@ -567,9 +567,9 @@ public class LoginPanel : MonoBehaviour
         showHideEmailLoading(false);
     }
 
-    public void onCreatureFacebookUserResponse(CreateUserResponse response)
+    public void onCreateFacebookUserResponse(CreateUserResponse response)
     {
-        Debug.Log(this.GetType().ToString() + " onCreatureFacebookUserResponse " + response);
+        Debug.Log(this.GetType().ToString() + " onCreateFacebookUserResponse " + response);
 
         if (response.success && response.error.Length < 3)
         {       

@@ -332,8 +332,8 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 			foreach (DailyExercise de in fix.exercises) {
 				localFiles.RemoveAll(u => u.FullName == de.exercise.videoPath);
 			}
-			foreach(FileInfo info2 in localFiles) {
-				info2.Delete();
+			foreach(FileInfo file in localFiles) {
+				file.Delete();
 			}
 		}
 	}
@@ -346,8 +346,8 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 			foreach (BaseContent con in content) {
 				localFiles.RemoveAll(u => u.FullName == con.texturePath);
 			}
-			foreach(FileInfo info2 in localFiles) {
-				info2.Delete();
+			foreach(FileInfo file in localFiles) {
+				file.Delete();
 			}
 		}
 	}
@@ -494,8 +494,8 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 		form.AddField("api_key", "API_KEY_PLACEHOLDER");
 		form.AddField("email", email);
 		form.AddField("tokens", tokensToAdd);
-		var wwww = new WWW(url, form);
-		sendRequest<IncrementUserTokensResponse>(NotifyResponses, wwww, form);
+		var www = new WWW(url, form);
+		sendRequest<IncrementUserTokensResponse>(NotifyResponses, www, form);
 	}
 
 	public void uploadProfileImage(Action<CreateUserResponse> NotifyResponses, string email, byte[] imageData){
@@ -570,9 +570,9 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 			WebResponse wresp = null;
 			try  {
 				wresp = wr.GetResponse();
-				Stream stream2 = wresp.GetResponseStream();
-				StreamReader reader2 = new StreamReader(stream2);
-				responseString = reader2.ReadToEnd();
+				Stream stream = wresp.GetResponseStream();
+				StreamReader reader = new StreamReader(stream);
+				responseString = reader.ReadToEnd();
 			} catch (Exception) {
 				if(wresp != null) {
 					wresp.Close();

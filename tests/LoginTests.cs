@@ -47,7 +47,7 @@ public class LoginTests
 			Assert.True(panel.signinRegisterButton.gameObject.activeSelf);
 		}
 		Engine.Run(1f);
-		Assert.False(World.Logged("onCreatureUserResponse"));
+		Assert.False(World.Logged("onCreateUserResponse"));
 	}
 
 	[Fact]

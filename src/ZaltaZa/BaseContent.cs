@@ -29,15 +29,15 @@ namespace ZaltaZa
 		{
 			get
 			{
-				Texture2D null_texture = null;
+				Texture2D texture = null;
 				if (textureExists)
 				{
-					null_texture = newTexture ();
+					texture = newTexture ();
 					// LoadImage resizes the texture to match the file, so the size in newTexture
 					// is only a starting size.
-					null_texture.LoadImage (System.IO.File.ReadAllBytes (texturePath));
+					texture.LoadImage (System.IO.File.ReadAllBytes (texturePath));
 				}
-				return null_texture;
+				return texture;
 			}
 			set
 			{
