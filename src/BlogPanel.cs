@@ -100,8 +100,7 @@ public class BlogPanel : MonoBehaviour {
 			// to a delayed retry.
 			if (m_blogPosts [index].textureExists) {
 				if (m_blogCellList [index].image.sprite == null || m_blogCellList [index].image.sprite.texture == null) {
-					Sprite sprite = m_blogPosts [index].sprite;
-					m_blogCellList [index].image.sprite = sprite;
+					m_blogCellList [index].image.sprite = m_blogPosts [index].sprite;
 				}
 			}
 		} 
@@ -121,9 +120,7 @@ public class BlogPanel : MonoBehaviour {
 				if (item.url == post.url) {
 					try {
 						if (post.textureExists) {	
-
-							Sprite sprite = post.sprite;
-							item.image.sprite = sprite;
+							item.image.sprite = post.sprite;
 						}
 						Debug.Log ("a cell image set: " + post.image);
 					} 
@@ -147,8 +144,7 @@ public class BlogPanel : MonoBehaviour {
 		yield return new WaitForSeconds (0.7f);
 		try {
 			if (post.textureExists) {
-					Sprite sprite = post.sprite;
-					cell.image.sprite = sprite;
+					cell.image.sprite = post.sprite;
 					Debug.Log ("b cell image set " + i + ": " + post.image);
 			}
 		} 

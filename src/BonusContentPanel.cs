@@ -35,7 +35,7 @@ public class BonusContentPanel : MonoBehaviour {
 
 		// The popup starts off screen, below the canvas.
 		popupRectTransform.anchoredPosition = new Vector2 (0.0f, getPopupPanelHiddenPosition ());
-		m_currentUser = (ZaltaZa.User)ZaltaZa.User.currentUser;
+		m_currentUser = ZaltaZa.User.currentUser;
 		if (m_currentUser != null) {
 			tokensLabel.text = "Store Tokens:  " + m_currentUser.tokens.ToString ();
 		}

@@ -25,10 +25,8 @@ public class CircleGraphic : Graphic
 		
 		Vector2 start = Vector2.zero;
 		
-		float fill = fillPercent;
-		
 		// One quad per degree: fill 0.5 gives 180 slices, fill 1 gives 361, overlapping the start.
-		int numSub = (int)((subDivisions+1) * fill);
+		int numSub = (int)((subDivisions+1) * fillPercent);
 		for(int i = 0; i < numSub; i++){
 			
 			// Starts at 90 degrees, the top, and steps one degree down each slice.

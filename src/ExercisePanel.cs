@@ -107,17 +107,17 @@ public class ExercisePanel : MonoBehaviour {
     }
 
     void updateProgress() {
-        float max = (float)dailyFix.exercises.Count;
-        float exercise = (float)exerciseIndex;
+        float max = dailyFix.exercises.Count;
+        float exercise = exerciseIndex;
 
-        float next = (float)(exercise + 1);
+        float next = exercise + 1;
 
         float startValue = exercise / max;
         float endValue = next / max;
 
         // Fraction of sets finished. With 3 sets and one done this is 0.33, so progress moves a
         // third of the way through this exercise's slice.
-        float setProgress = (float)m_setIndex / (float)m_dailyExercise.sets;
+        float setProgress = (float)m_setIndex / m_dailyExercise.sets;
 
         // Example: 4 exercises, index 1, 2 of 4 sets done gives Lerp(0.25, 0.5, 0.5) = 0.375 of
         // the whole bar.
@@ -155,12 +155,10 @@ public class ExercisePanel : MonoBehaviour {
         // sizes the font.
         Canvas.ForceUpdateCanvases();
         Debug.Log("text width : "+ countDownLeftText.rectTransform.rect.width+ " ,  "+ countDownLeftText.rectTransform.rect.height);
-        UnityEngine.UI.Text text = this.countDownLeftText;
         // All three countdown texts share the left text's size: 60% of its rect height.
-        text.fontSize = (int)(this.countDownLeftText.rectTransform.rect.height*0.6f);
-        int size = text.fontSize;
-        this.countDownRightText.fontSize = size;
-        this.countDownCenterText.fontSize = size;
+        this.countDownLeftText.fontSize = (int)(this.countDownLeftText.rectTransform.rect.height*0.6f);
+        this.countDownRightText.fontSize = this.countDownLeftText.fontSize;
+        this.countDownCenterText.fontSize = this.countDownLeftText.fontSize;
 
     }
 

@@ -70,15 +70,15 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 	}
 
 	public void fetchDailyFixComments (DailyFix fix) {
-		var thread = UnityThreadHelper.CreateThread(() => getDailyFixComments(fix));
+		UnityThreadHelper.CreateThread(() => getDailyFixComments(fix));
 	}
 
 	public void fetchPositiveDailyFixComments (DailyFix fix) {
-		var thread = UnityThreadHelper.CreateThread(() => DatabaseManager.NewDatabaseManager().save(getPositiveComments(fix)));
+		UnityThreadHelper.CreateThread(() => DatabaseManager.NewDatabaseManager().save(getPositiveComments(fix)));
 	}
 
 	public void downloadProfileImage (User user) {
-		var thread = UnityThreadHelper.CreateThread(()=> {
+		UnityThreadHelper.CreateThread(()=> {
 			downloadUserProfileImage(user);
 			UnityThreadHelper.Dispatcher.Dispatch(()=> {
 				NavigationController.Instance.setUserDetails(user);
@@ -88,7 +88,7 @@ public class NetworkManager : Singleton<NetworkManager>, System.Net.ICertificate
 
 	public void saveProfileTexture (User user) {
 		if(user.profileTextureExists) {
-			var thread = UnityThreadHelper.CreateThread(()=> {
+			UnityThreadHelper.CreateThread(()=> {
 				updateProfilePhoto(user);
 			});
 		}

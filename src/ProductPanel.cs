@@ -244,7 +244,7 @@ public class ProductPanel : MonoBehaviour
 			
 			// Progress runs from 0 to 100, and fillAmount runs from 0 to 1. A value of 45 gives
 			// 0.45.
-			progressImage.fillAmount = (float)progress/100f;
+			progressImage.fillAmount = progress/100f;
 		}
 	}
 	

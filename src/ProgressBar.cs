@@ -58,7 +58,7 @@ public class ProgressBar : MonoBehaviour {
 
 		var canvasSize = NavigationController.Instance.canvasRectTransform.rect;
 
-		float circleAspectRatio = (float)progressRedCircleImage.sprite.texture.height/(float)progressRedCircleImage.sprite.texture.width;
+		float circleAspectRatio = (float)progressRedCircleImage.sprite.texture.height/progressRedCircleImage.sprite.texture.width;
 
 		// The bar lies horizontally, so its thickness is the rect height and its length the rect
 		// width.

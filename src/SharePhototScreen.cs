@@ -199,8 +199,6 @@ public class SharePhototScreen : MonoBehaviour
 			return;
 		}
 
-		float contentHeight = 0;
-
 		foreach (ProgressPhoto photo in photos)   {
 			ProgressSelectCell progressCell = Instantiate (progressCellPrefab).GetComponent<ProgressSelectCell> ();
 			progressCell.sharePhotoScreen = this;
@@ -229,9 +227,6 @@ public class SharePhototScreen : MonoBehaviour
 
 			progressCell.frontLayout.preferredWidth = Mathf.Min(cellWidth/h * w, width * 0.3f);
 			progressCell.sideLayout.preferredWidth = progressCell.frontLayout.preferredWidth;
-
-
-			contentHeight += cellWidth;
 		}
 
 		Canvas.ForceUpdateCanvases();

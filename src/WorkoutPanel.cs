@@ -204,8 +204,7 @@ public class WorkoutPanel : MonoBehaviour
         int padding = (int)(m_canvasWidth * 0.01f);
         exerciseLabelGrid.padding = new RectOffset(padding*3, padding*3, padding, padding);
         exerciseLabelGrid.spacing = new Vector2(padding, padding);
-        float width;
-        width = (m_canvasWidth-padding*6-exerciseLabelGrid.spacing.x)/2;
+        float width = (m_canvasWidth-padding*6-exerciseLabelGrid.spacing.x)/2;
         exerciseLabelGrid.cellSize = new Vector2(width, width*0.13f);
 
         // comments
@@ -249,8 +248,6 @@ public class WorkoutPanel : MonoBehaviour
 
     private void setComments() 
     {
-        int index = 0;
-
         foreach (ZaltaZa.Comment comment in m_comments) 
         {
             CommentCell commentCell = Instantiate(commentPrefab).GetComponent<CommentCell>();
@@ -275,7 +272,6 @@ public class WorkoutPanel : MonoBehaviour
             }
 
             m_commentCellList.Add(commentCell);
-            index++;
         }
     }
 

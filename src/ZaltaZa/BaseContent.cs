@@ -20,7 +20,7 @@ namespace ZaltaZa
 			get{
 				// Throws when no image file has been cached, because texture is then null.
 				Texture2D texture = this.texture;
-				return Sprite.Create(texture, new Rect(0f, 0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f), 1f);
+				return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 1f);
 			}
 		}
 

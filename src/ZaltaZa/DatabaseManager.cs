@@ -34,8 +34,6 @@ namespace ZaltaZa
 		/// </summary>
 		private DatabaseManager ()
 		{
-			string dataPath = Constants.dataPath;
-
 			var dbNeedsToBeWritten = true;
 			string filepath = string.Format ("{0}/{1}", Application.persistentDataPath, DatabaseName);
 			if (File.Exists(filepath)) 
@@ -47,10 +45,9 @@ namespace ZaltaZa
 				Debug.Log ("Database not in Persistent path");
 				Debug.Log("Database written");
 			}
-			var dbPath = filepath;
 			// The database file is opened, or created if absent; the schema is built only when the
 			// file did not exist beforehand, so an existing file keeps its data and tables.
-			_connection = new SQLiteConnection(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
+			_connection = new SQLiteConnection(filepath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
 			if (dbNeedsToBeWritten)
 			{
 				createDB();
@@ -128,7 +125,7 @@ namespace ZaltaZa
 				// Covers the whole calendar day: for 5 March the range is 00:00:00 to
 				// 23:59:59.9999999.
 				DateTime start = date.Date;
-				DateTime end = start.AddDays (1).AddTicks ((-1));
+				DateTime end = start.AddDays (1).AddTicks (-1);
 				// The Any check makes an empty day return null; Single still throws when two fixes
 				// fall on the same day.
 				if (_connection.Table<DailyFix> ().Any (u => u.date >= start && u.date <= end))
@@ -361,7 +358,7 @@ namespace ZaltaZa
 		#region newContent
 
 		/// <summary>
-		/// Withdrawal the specified response and saves to local database.
+		/// Saves the specified response to the local database.
 		/// </summary>
 		/// <param name="response">Response.</param>
 		public void save(ContentResponse response)

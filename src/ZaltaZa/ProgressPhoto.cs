@@ -42,7 +42,7 @@ namespace ZaltaZa
         {
             var tex = this.texture(front);
             // Throws when the thumbnail file is missing, because texture returns null then.
-            return Sprite.Create(tex, new Rect(0f, 0f, (float)tex.width, (float)tex.height), new Vector2(0.5f, 0.5f), 1f);
+            return Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 1f);
         }
 
 

@@ -36,7 +36,7 @@ namespace ZaltaZa
             get
             {
                 // Ids of three characters or fewer count as not linked.
-                return facebook_id != null && facebook_id.Length > 3 ? true : false;
+                return facebook_id != null && facebook_id.Length > 3;
             }
         }
 
@@ -114,7 +114,7 @@ namespace ZaltaZa
             {
                 // Throws when no profile texture is cached or on disk, because profileTexture
                 // returns null then.
-                return Sprite.Create(profileTexture,  new Rect(0f, 0f, (float)profileTexture.width,(float)profileTexture.height), new Vector2(0.5f, 0.5f),1f );
+                return Sprite.Create(profileTexture,  new Rect(0f, 0f, profileTexture.width,profileTexture.height), new Vector2(0.5f, 0.5f),1f );
             }
         }
 
